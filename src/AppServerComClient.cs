@@ -165,19 +165,18 @@ namespace AppServerComBridge
 
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] x;
-            // Anything other than DBNull is cast straight to object[]. Null passes this cast, but
-            // a scalar throws InvalidCastException, which leaves as a COMException.
-            if (!(Data is DBNull))
-                x = (object[])Data;
-            else
-            {
-                x = new object[1];
-                x[0] = "";
-            }
-
+            object[] x = null;
             try
             {
+                // Anything other than DBNull is cast straight to object[]. Null passes this cast, but
+                // a scalar throws InvalidCastException, which leaves as a COMException.
+                if (!(Data is DBNull))
+                    x = (object[])Data;
+                else
+                {
+                    x = new object[1];
+                    x[0] = "";
+                }
                 return com.AS_DataRequest(ProviderName, x);
             }
             catch (FaultException fe)
@@ -346,15 +345,15 @@ namespace AppServerComBridge
         public int Generic(object pDataIN, out object pDataOUT)
         {
             object[] data_in;
-            if (pDataIN is DBNull)
-            {
-                data_in = new object[1];
-                data_in[0] = "";
-            }
-            else
-                data_in = (object[])pDataIN;
             try
             {
+                if (pDataIN is DBNull)
+                {
+                    data_in = new object[1];
+                    data_in[0] = "";
+                }
+                else
+                    data_in = (object[])pDataIN;
                 object[] data_out;
                 int valor = com.Generic(data_in, out data_out);
                 pDataOUT = data_out;
