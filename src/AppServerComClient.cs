@@ -42,8 +42,8 @@ namespace AppServerComBridge
 
         private void InicializaServer()
         {
-            // This builds a fresh channel to replace the one whose failure led here; the old
-            // channel is not closed first.
+            // This builds a fresh channel to replace the one whose failure led here; Set_Appserver
+            // aborts the old channel first.
             Set_Appserver(this.g_valueA, this.g_valueB);
             // Reconnects through the stored endpoint values and replays the last login input. A
             // login result of 1 raises its error text, so the retried call never runs on an
@@ -61,7 +61,8 @@ namespace AppServerComBridge
             this.g_valueA = valueA;
             this.g_valueB = valueB;
             // The values are kept so a later reconnect can rebuild the same channel. Each call
-            // replaces the channel without closing the previous one.
+            // aborts the previous channel before replacing it.
+            if (com != null) ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IAppServerService>(valueA,valueB).Channel;
         }
 
@@ -323,18 +324,17 @@ namespace AppServerComBridge
             }
             catch (CommunicationException ce)
             {
-                // A connection or timeout failure returns 0 instead of throwing, and the reason
-                // goes in p_txtError. InicializaServer raises an error only when the result is 1,
-                // so it carries on after such a failure.
+                // A connection or timeout failure returns 1 instead of throwing, and the reason
+                // goes in p_txtError, so InicializaServer raises it as an error.
                 p_data_out = 0;
                 p_txtError = ce.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException te)
             {
                 p_data_out = 0;
                 p_txtError = te.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
