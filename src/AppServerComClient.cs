@@ -121,22 +121,22 @@ namespace AppServerComBridge
             // holding an empty string.
             if (Params is DBNull) Params = "";
 
-            object[] x;
+            object[] params_in;
             if ((Params is object[]) && !(Params is DBNull))
-                x = (object[])Params;
+                params_in = (object[])Params;
             else
             {
                 // Any value that is not an array, including null, is wrapped in a one-element
                 // array.
-                x = new object[1];
-                x[0] = Params;
+                params_in = new object[1];
+                params_in[0] = Params;
             }
 
             try
             {
-                object res = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref x, ref OwnerData);
-                // The server's changes to the parameter array stay in x and are not copied back.
-                // The caller always gets an empty string in Params.
+                object res = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref params_in, ref OwnerData);
+                // The server's changes to the parameter array stay in params_in and are not copied
+                // back. The caller always gets an empty string in Params.
                 Params = "";
                 return res;
             }
@@ -147,14 +147,14 @@ namespace AppServerComBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                object res = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref x, ref OwnerData);
+                object res = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref params_in, ref OwnerData);
                 Params = "";
                 return res;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object res = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref x, ref OwnerData);
+                object res = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref params_in, ref OwnerData);
                 Params = "";
                 return res;
             }
@@ -166,19 +166,19 @@ namespace AppServerComBridge
 
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] x = null;
+            object[] data_in = null;
             try
             {
                 // Anything other than DBNull is cast straight to object[]. Null passes this cast, but
                 // a scalar throws InvalidCastException, which leaves as a COMException.
                 if (!(Data is DBNull))
-                    x = (object[])Data;
+                    data_in = (object[])Data;
                 else
                 {
-                    x = new object[1];
-                    x[0] = "";
+                    data_in = new object[1];
+                    data_in[0] = "";
                 }
-                return com.AS_DataRequest(ProviderName, x);
+                return com.AS_DataRequest(ProviderName, data_in);
             }
             catch (FaultException fe)
             {
@@ -187,7 +187,7 @@ namespace AppServerComBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_DataRequest(ProviderName, x);
+                return com.AS_DataRequest(ProviderName, data_in);
             }
             catch (TimeoutException te)
             {
