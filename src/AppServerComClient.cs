@@ -26,7 +26,7 @@ namespace AppServerComBridge
         private object g_data_out;
         private string g_Txterror;
         private string g_valueA, g_valueB;
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         #endregion
 
@@ -193,7 +193,7 @@ namespace AppServerComBridge
             {
                 // A timeout here is not retried. The caller gets the fixed inactivity message with
                 // the exception type name in front.
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -218,7 +218,7 @@ namespace AppServerComBridge
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -243,7 +243,7 @@ namespace AppServerComBridge
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -268,7 +268,7 @@ namespace AppServerComBridge
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -293,7 +293,7 @@ namespace AppServerComBridge
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -367,11 +367,11 @@ namespace AppServerComBridge
             {
                 // Here a lost connection is reported with the inactivity message instead of
                 // reconnecting.
-                throw new COMException(ce.GetType().FullName + Message);
+                throw new COMException(ce.GetType().FullName + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -391,11 +391,11 @@ namespace AppServerComBridge
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -415,11 +415,11 @@ namespace AppServerComBridge
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -442,11 +442,11 @@ namespace AppServerComBridge
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -468,11 +468,11 @@ namespace AppServerComBridge
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -493,11 +493,11 @@ namespace AppServerComBridge
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
