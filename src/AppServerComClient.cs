@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using System.Timers;
 using KactusDiscovery;
 using AppServerComBridge.ServiceReference;
 using Midas;
@@ -459,8 +458,7 @@ namespace AppServerComBridge
             try
             {
                 object[] data_in = (object[])pDataIN;
-                int valor = com.GenerarRMT(data_in);
-                return valor;
+                return com.GenerarRMT(data_in);
             }
             catch (FaultException fe)
             {
